@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.IO;
 using System.Windows.Controls;
@@ -42,7 +44,7 @@ namespace Stu.ViewModels {
             this.stuService = stuService;
         }
 
-        protected override void OnInitialize() {
+        protected override async Task OnInitializeAsync(CancellationToken cancellationToken) {
             MainImage = App.CroppedImage;
 
             using (var ms = new MemoryStream()) {

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Resources;
@@ -36,7 +38,7 @@ namespace Stu.ViewModels {
         /// Tries the original picture, then the large thumbnail, then the small thumbnail, each
         /// only if the previous did not succeed.
         /// </summary>
-        protected override void OnInitialize() {
+        protected override async Task OnInitializeAsync(CancellationToken cancellationToken) {
             IsProgressVisible = Visibility.Visible;
 
             var uri = new Uri(ObjURL);

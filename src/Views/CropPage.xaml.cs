@@ -15,5 +15,10 @@ namespace Stu.Views
             // Starts the page's Rectangle storyboard as soon as the page is built.
             Rectangle.Begin();
         }
+
+        /// <summary>WPF makes no field for a named resource; this finds it by its key.</summary>
+        private Storyboard Rectangle {
+            get { return (Storyboard)Resources["Rectangle"]; }
+        }
     }
 }
