@@ -3,6 +3,12 @@ using System.Windows.Media.Imaging;
 
 namespace Stu {
     public partial class App : Application {
+        private readonly Bootstrapper bootstrapper;
+
+        public App() {
+            bootstrapper = new Bootstrapper();
+        }
+
         /// <summary>The picture chosen to crop.</summary>
         public static WriteableBitmap MainImage { get; set; }
 

@@ -11,6 +11,7 @@ using System.Windows.Navigation;
 namespace Caliburn.Micro {
     public interface INavigationService {
         void GoBack();
+        void Navigate(Uri source);
         UriBuilder<TViewModel> UriFor<TViewModel>();
     }
 
@@ -50,6 +51,10 @@ namespace Caliburn.Micro {
 
         public void GoBack() {
             Window.GoBack();
+        }
+
+        public void Navigate(Uri source) {
+            Window.Navigate(source);
         }
 
         public UriBuilder<TViewModel> UriFor<TViewModel>() {
