@@ -64,12 +64,12 @@ namespace Stu.ViewModels {
                 }
 
                 SizeText = newWidth + "x" + newHeight;
-                // Quality 80; the stream is reused for every retry, so it must stay the same
-                // buffer PostImage was given.
+                // Quality 80; every retry reuses the stream PostImage is given, so it gets a copy
+                // that outlives this block.
                 App.CroppedImage.SaveJpeg(ms, newWidth, newHeight, 0, 80);
 
                 // Call image services here
-                PostImage(ms, 0);
+                PostImage(new MemoryStream(ms.ToArray()), 0);
             }
         }
 
@@ -92,6 +92,8 @@ namespace Stu.ViewModels {
                                 GetData();
                             } else if (tryTimes < MAX_POST)
                                 PostImage(ms, ++tryTimes);
+                            else
+                                GetData();
                         }
                     } else if (tryTimes < MAX_POST)
                         PostImage(ms, ++tryTimes);
@@ -140,8 +142,8 @@ namespace Stu.ViewModels {
         }
 
         /// <summary>
-        /// Next page number per result source; each is incremented when its response arrives,
-        /// whether or not it succeeded.
+        /// Next page number per result source; exact and like are incremented only when a
+        /// response succeeds, so a retry asks for the same page again.
         /// </summary>
         int pageExact = 0;
         int pageLike = 0;
@@ -227,7 +229,8 @@ namespace Stu.ViewModels {
 
             if (!emptyExact) {
                 stuService.GetExactData(pageExact, QuerySign, (data, success) => {
-                    pageExact++;
+                    if (success)
+                        pageExact++;
 
                     if (data != null && data.data != null && data.data.Count > 0) {
                         // The keyword comes from the first exact page only; later pages never
@@ -272,9 +275,10 @@ namespace Stu.ViewModels {
 
             } else if (!emptyLike) {
                 stuService.GeLikeData(pageLike, QuerySign, (data, success) => {
-                    pageLike++;
+                    if (success)
+                        pageLike++;
 
-                    if (data != null && data.data.Count > 0) {
+                    if (data != null && data.data != null && data.data.Count > 0) {
                         var lastItems = ImagesList.Reverse().Take(stuService.PageSize);
                         foreach (var item in data.data)
                             if (!String.IsNullOrEmpty(item.width) && item.width != "0" && lastItems.All(it => it.objId != item.objId)) {
@@ -312,7 +316,7 @@ namespace Stu.ViewModels {
             } else if (!emptyOther) {
                 stuService.GeOtherData(pageOther, QuerySign, (data, success) => {
                     pageOther++;
-                    if (data != null && data.data.Count > 0) {
+                    if (data != null && data.data != null && data.data.Count > 0) {
                         var lastItems = ImagesList.Reverse().Take(stuService.PageSize);
                         foreach (var item in data.data)
                             if (!String.IsNullOrEmpty(item.width) && item.width != "0" && lastItems.All(it => it.objId != item.objId)) {

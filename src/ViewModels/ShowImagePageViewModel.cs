@@ -72,7 +72,8 @@ namespace Stu.ViewModels {
                         ShowToast("原图已被删或者网络连接失败");
                     } finally {
                         // The fallback calls are asynchronous, so success is usually still false
-                        // when the next fallback is checked, and both may be requested.
+                        // when the next fallback is checked, and both may be requested; the small
+                        // thumbnail is shown only if the large one has not arrived first.
                         try {
                             if (!success && !String.IsNullOrEmpty(LargeTnImageUrl))
                                 stuService.GetImage(LargeTnImageUrl, (data, s2) => {
@@ -89,7 +90,7 @@ namespace Stu.ViewModels {
                             try {
                                 if (!success && !String.IsNullOrEmpty(ThumbURL))
                                     stuService.GetImage(ThumbURL, (data2, s3) => {
-                                        if (s3) {
+                                        if (s3 && !success) {
                                             bi.SetSource(data2);
 
                                             MainImage = bi;
@@ -97,8 +98,8 @@ namespace Stu.ViewModels {
                                         }
                                     });
                             } catch { } finally {
-                                // Collapses progress as soon as fallbacks are requested, which
-                                // enables saving and searching before any image may have arrived.
+                                // Collapses progress as soon as fallbacks are requested; saving and
+                                // searching wait for an image as well.
                                 IsProgressVisible = Visibility.Collapsed;
                             }
                         }
@@ -121,6 +122,8 @@ namespace Stu.ViewModels {
                 mainImage = value;
 
                 NotifyOfPropertyChange(() => MainImage);
+                NotifyOfPropertyChange(() => CanSaveImage);
+                NotifyOfPropertyChange(() => CanSearch);
             }
         }
 
@@ -156,13 +159,13 @@ namespace Stu.ViewModels {
 
         public bool CanSaveImage {
             get {
-                return IsProgressVisible == Visibility.Collapsed;
+                return IsProgressVisible == Visibility.Collapsed && MainImage != null;
             }
         }
 
         public bool CanSearch {
             get {
-                return IsProgressVisible == Visibility.Collapsed;
+                return IsProgressVisible == Visibility.Collapsed && MainImage != null;
             }
         }
 
