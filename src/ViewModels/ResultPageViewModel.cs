@@ -48,19 +48,19 @@ namespace Stu.ViewModels {
             MainImage = App.CroppedImage;
 
             using (var ms = new MemoryStream()) {
-                var newWidth = ((BitmapSource)App.CroppedImage).PixelWidth;
-                var newHeight = ((BitmapSource)App.CroppedImage).PixelHeight;
+                var newWidth = App.CroppedImage.PixelWidth;
+                var newHeight = App.CroppedImage.PixelHeight;
 
                 // Width is capped first and height only when width is within 480, so a 1000x3000
                 // crop becomes 480x1440, still over 800 tall.
                 if (newWidth > 480) {
                     newWidth = 480;
                     // Keeps the aspect ratio with integer division: 960x1200 becomes 480x600.
-                    newHeight = newHeight * newWidth / ((BitmapSource)App.CroppedImage).PixelWidth;
+                    newHeight = newHeight * newWidth / App.CroppedImage.PixelWidth;
 
                 } else if (newHeight > 800) {
                     newHeight = 800;
-                    newWidth = newHeight * newWidth / ((BitmapSource)App.CroppedImage).PixelHeight;
+                    newWidth = newHeight * newWidth / App.CroppedImage.PixelHeight;
                 }
 
                 SizeText = newWidth + "x" + newHeight;
@@ -84,10 +84,10 @@ namespace Stu.ViewModels {
                         MainUrl = it;
                         if (!String.IsNullOrEmpty(MainUrl)) {
                             // Get QuerySign
-                            var regex = Regex.Match(MainUrl, @"[?&]querysign=(?<g1>[^&]+)", RegexOptions.IgnoreCase);
+                            var match = Regex.Match(MainUrl, @"[?&]querysign=(?<querysign>[^&]+)", RegexOptions.IgnoreCase);
 
-                            if (regex.Success) {
-                                QuerySign = regex.Groups["g1"].Value;
+                            if (match.Success) {
+                                QuerySign = match.Groups["querysign"].Value;
 
                                 GetData();
                             } else if (tryTimes < MAX_POST)
@@ -197,8 +197,7 @@ namespace Stu.ViewModels {
                 MessageBox.Show("无效链接");
                 return;
             }
-            var web = new WebBrowserTask { Uri = new Uri(url) };
-            web.Show();
+            new WebBrowserTask { Uri = new Uri(url) }.Show();
         }
 
         public void VisitMainUrl() {
@@ -382,13 +381,11 @@ namespace Stu.ViewModels {
                         imageUI.Source = bi;
                         return;
                     }
-                    var bj = new BitmapImage { UriSource = new Uri("/Background.png", UriKind.Relative) };
-                    imageUI.Source = bj;
+                    imageUI.Source = new BitmapImage { UriSource = new Uri("/Background.png", UriKind.Relative) };
 
                 });
             } catch (Exception) {
-                var bi = new BitmapImage { UriSource = new Uri("/Background.png", UriKind.Relative) };
-                imageUI.Source = bi;
+                imageUI.Source = new BitmapImage { UriSource = new Uri("/Background.png", UriKind.Relative) };
             }
         }
 

@@ -151,7 +151,7 @@ namespace Stu.ViewModels {
                     // included.
                     library.SavePicture(ObjURL.Split('/').Last(), stream);
                 }
-            };
+            }
             IsProgressVisible = Visibility.Collapsed;
             MessageBox.Show("成功保存到手机相册");
             navigationService.GoBack();
